@@ -1,5 +1,5 @@
 using CAE.Media.Audio.WaveLib;
-using Logging.LogEvent;
+using static Logging.LogEvent;
 using System;
 using System.IO;
 using System.Threading;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WIN_DB_ = BelroRex.DatabaseModels;
-using Logging.LogEvent;
+using static Logging.LogEvent;
 
 namespace BelroRex
 {

@@ -74,6 +74,7 @@ namespace BelroRex
                 MsgBox.Show(msg, App.NAME + " - " + Lang.Text("Error"), MsgBox.MsgBoxButton.Ok);
                 MainView._this.CloseApp(true);
             };
+            wvc.Command = this.UrlCommand;
 			webView.SetWebViewClient(wvc);
 
 			if ((int)Android.OS.Build.VERSION.SdkInt >= 19) {

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 using BelroRex.DatabaseModels;
 using BelroRex.Utils;
-using BelroRex.Logging;
+using Logging;
 
 using Android.Content.PM;
 using Android.OS;
@@ -365,6 +365,13 @@ namespace BelroRex {
 		}
 
 		void CreateHtmlFilesInLocalFolder() {
+			// The connection page ships in the assembly; its {{key}} labels are given in the user's
+			// language.
+			string folder = FIO.CheckDir(Path.Combine(App.GetDirectoryAppData(), "data"));
+			using (StreamReader reader = new StreamReader(typeof(MainView).Assembly.GetManifestResourceStream("BelroRex.data.connection.htm"))) {
+				string html = System.Text.RegularExpressions.Regex.Replace(reader.ReadToEnd(), @"\{\{(.+?)\}\}", m => WebUtility.HtmlEncode(Lang.Text(m.Groups[1].Value)));
+				File.WriteAllText(Path.Combine(folder, "connection.htm"), html, Encoding.UTF8);
+			}
 		}
 
 		internal bool FormConnection(string exMsg=null) {

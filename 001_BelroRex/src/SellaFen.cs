@@ -160,7 +160,7 @@ namespace BelroRex
         public void AppEnterBackground()
         {
             if (mainView != null)
-                mainView.SaveAppData(fromBackGround: false); // Puede tardar más de 5 seg y da error
+                mainView.SaveAppData(exit: false); // Puede tardar más de 5 seg y da error
         }
         //----------------------------------------------------------------
         public bool BackPressed()

@@ -117,7 +117,7 @@ namespace BelroRex.DatabaseModels
         {
             // The hash is taken from the plain response before encryption, so equal responses can
             // be matched by Hash whatever the encrypted text is.
-            Hash = Security.GetHashMD5(resp);
+            Hash = Security.ComputeMD5(resp);
             Respond = Security.EncryptAndHex(resp);
         }
         #endregion

@@ -10,7 +10,7 @@ namespace BelroRex.Utils
     /// An in-memory copy of the "Settings" shared preferences, loaded once by the static
     /// constructor.
     /// </summary>
-    internal static class Settings
+    internal static partial class Settings
     {
         static Dictionary<string, object> dict = new Dictionary<string, object>();
 

@@ -90,6 +90,12 @@ namespace BelroRex.Utils {
 
 
 
+			"Sí",                       "Sí",                 "Yes",                   "Oui",                                  "Ja",                   "Sim",                  "Sì",                   "Tak",              "Да",                   "是",
+			"No",                       "No",                 "No",                    "Non",                                  "Nein",                 "Não",                  "No",                   "Nie",              "Нет",                  "否",
+			"DatabaseErrorKey", "No se pudo abrir la base de datos de la aplicación. Se creará de nuevo en el próximo inicio.", "Could not open the application database. It will be created again at the next start.", "Impossible d'ouvrir la base de données de l'application. Elle sera recréée au prochain démarrage.", "Die Anwendungsdatenbank konnte nicht geöffnet werden. Sie wird beim nächsten Start neu erstellt.", "Não foi possível abrir o banco de dados do aplicativo. Ele será criado novamente na próxima inicialização.", "Impossibile aprire il database dell'applicazione. Verrà ricreato al prossimo avvio.", "Nie można otworzyć bazy danych aplikacji. Zostanie utworzona ponownie przy następnym uruchomieniu.", "Не удалось открыть базу данных приложения. Она будет создана заново при следующем запуске.", "无法打开应用程序数据库。下次启动时将重新创建。",
+			"ResumeDownloadsKey", "Hay descargas pendientes. ¿Desea reanudarlas?", "There are pending downloads. Do you want to resume them?", "Des téléchargements sont en attente. Voulez-vous les reprendre ?", "Es gibt ausstehende Downloads. Möchten Sie sie fortsetzen?", "Há downloads pendentes. Deseja retomá-los?", "Ci sono download in sospeso. Vuoi riprenderli?", "Są oczekujące pobierania. Czy chcesz je wznowić?", "Есть незавершённые загрузки. Возобновить их?", "有未完成的下载。是否继续？",
+			"EndingSessionKey", "Cerrando sesión", "Ending session", "Fermeture de la session", "Sitzung wird beendet", "Encerrando sessão", "Chiusura della sessione", "Kończenie sesji", "Завершение сеанса", "正在结束会话",
+
 			// end mark
 			"", "", "", "", "", "", "", "", "", ""
 		};

@@ -11,6 +11,7 @@ namespace BelroRex.Utils {
 		}
 
 		internal static void XORBuffer(byte[] buf, byte[] clave, int pos, int len) {
+			for (int i = 0; i < len; i++) buf[i] ^= clave[(pos + i) % clave.Length];
 		}
 
 		private static void XORBuffer(byte[] buf, string filename) {
