@@ -119,6 +119,17 @@ namespace BelroRex.Tests
             return MainView._this;
         }
 
+        /// <summary>Starts the app with the content server as its CNCP server, and the lesson
+        /// COURSE01/L01 from the course list's run_lesson link.</summary>
+        public MainView StartLesson(string url, string lesson = "L01")
+        {
+            SetSetting("CNCPServer", url.Substring("http://".Length));
+            MainView main = Start(url);
+            Top.FollowLink("cmd://run_lesson?id=7&course=COURSE01&lesson=" + lesson + "&version=0001");
+            WaitFor(() => main.RunningLesson && main.LessonPage.WebView.Url != null);
+            return main;
+        }
+
         public T OnUi<T>(Func<T> function)
         {
             T result = default(T);
