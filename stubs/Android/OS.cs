@@ -91,7 +91,7 @@ namespace Android.Manifest
 
 namespace Android.Telephony
 {
-    public enum PhoneType { None = 0, Gsm = 1 }
+    public enum PhoneType { None = 0 }
 
     /// <summary>A device without a phone radio.</summary>
     public class TelephonyManager : Java.Lang.Object

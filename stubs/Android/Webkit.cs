@@ -12,9 +12,9 @@ using Android.Views;
 
 namespace Android.Webkit
 {
-    public enum CacheModes { Default = -1, NoCache = 2 }
+    public enum CacheModes { NoCache = 2 }
 
-    public enum ClientError { Unknown = -1, Connect = -6, FileNotFound = -14 }
+    public enum ClientError { Connect = -6, FileNotFound = -14 }
 
     public interface IValueCallback
     {
