@@ -7,6 +7,5 @@ namespace BelroRex.DatabaseModels
     /// </summary>
     [Serializable]
     public class Library {
-        public Library() { }
     }
 }
