@@ -19,7 +19,7 @@ namespace BelroRex
 
         internal LessonPage(bool download)
         {
-            WViewClient wvc = new WViewClient();
+            WViewClient wvc = new LessonClient();
             wvc.LoadError += (sender, e) =>
             {
                 Logging.LogEvent.Log.Error("Lesson page failed to load...: " + ((WViewClient.ErrorEventArgs)e).error);
@@ -104,6 +104,24 @@ namespace BelroRex
         internal void ExecuteScript(string script)
         {
             WebPage.ExecuteScript(webView, script);
+        }
+
+        /// <summary>
+        /// Answers the page's requests for files under data/ with their bytes read back from the
+        /// content files' obscured form; .mp4 files, stored plain, and other URLs are left to the
+        /// web view.
+        /// </summary>
+        private class LessonClient : WViewClient
+        {
+            public override WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request)
+            {
+                string path = request.Url.Path;
+                string data = Path.Combine(App.GetDirectoryAppData(), "data") + Path.DirectorySeparatorChar;
+                if (request.Url.Scheme != "file" || !path.StartsWith(data) || path.EndsWith(".mp4") || !File.Exists(path))
+                    return null;
+                string mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.').ToLower());
+                return new WebResourceResponse(mimeType, null, new MemoryStream(Security.ReadEncryptedBytes(path)));
+            }
         }
     }
 }

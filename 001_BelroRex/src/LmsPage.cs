@@ -106,7 +106,9 @@ namespace BelroRex
                 switch (command.ToLower())
                 {
                     case "run_lesson":
-                        Task.Run(() => this.RunLesson(long.Parse(qs["id"]), qs["course"], qs["lesson"], qs["version"]));
+                        long id = long.Parse(qs["id"]);
+                        string course = qs["course"], lesson = qs["lesson"], version = qs["version"];
+                        Task.Run(() => this.RunLesson(id, course, lesson, version));
                         break;
                     case "login":
                         this.login = new string[] { qs["user"], qs["name"], qs["session"] };
@@ -253,13 +255,15 @@ namespace BelroRex
         }
 
         /// <summary>
-        /// Keeps the callback of the page's file input for the activity's result.
+        /// Keeps the callback of the page's file input for the activity's result, and opens the
+        /// file chooser.
         /// </summary>
         private class FileChooserClient : WebChromeClient
         {
             public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
             {
                 App.mUploadMessage = filePathCallback;
+                SellaFen.AppMain.StartActivityForResult(fileChooserParams.CreateIntent(), 1);
                 return true;
             }
         }

@@ -82,8 +82,12 @@ namespace Host
                     sellaFen.Closed();
                     break;
                 case "upload":
+                    activity.StartedForResult = null;
                     top?.TapFileInput();
-                    sellaFen.ActivityResult(new Java.Lang.String(Path.GetFullPath(argument)));
+                    if (activity.StartedForResult == null)
+                        Console.WriteLine("upload: no file chooser opened");
+                    else
+                        sellaFen.ActivityResult(new Java.Lang.String(Path.GetFullPath(argument)));
                     break;
                 case "open":
                     top?.FollowLink(argument);

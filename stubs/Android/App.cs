@@ -30,6 +30,15 @@ namespace Android.App
                 return GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
         }
 
+        /// <summary>The request code of the activity last started for a result; the host answers it.</summary>
+        public int? StartedForResult;
+
+        public void StartActivityForResult(Intent intent, int requestCode)
+        {
+            Console.WriteLine("activity started: " + intent.Action);
+            StartedForResult = requestCode;
+        }
+
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             Console.WriteLine("permission asked: " + string.Join(", ", permissions));

@@ -39,6 +39,13 @@ namespace Android.Content
         }
     }
 
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public Intent(string action) { Action = action; }
+        public string Action { get; }
+    }
+
     public interface ISharedPreferences : IDisposable
     {
         IDictionary<string, object> All { get; }

@@ -1,5 +1,5 @@
 // Stand-in for the Android API (Android.OS, Android.Runtime, Android.Manifest, Android.Telephony,
-// Android.Graphics): only what BelroRex and its host call.
+// Android.Graphics, Android.Net): only what BelroRex and its host call.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -120,4 +120,17 @@ namespace Android.Content.Res
 {
     /// <summary>Imported by the code, not called.</summary>
     public class Resources : Java.Lang.Object { }
+}
+
+namespace Android.Net
+{
+    public sealed class Uri : Java.Lang.Object
+    {
+        readonly System.Uri uri;
+        Uri(string uriString) { uri = new System.Uri(uriString); }
+        public static Uri Parse(string uriString) { return new Uri(uriString); }
+        public string Scheme { get { return uri.Scheme; } }
+        /// <summary>The decoded path.</summary>
+        public string Path { get { return System.Uri.UnescapeDataString(uri.AbsolutePath); } }
+    }
 }

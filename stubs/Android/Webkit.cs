@@ -1,10 +1,12 @@
 // Stand-in for the Android API (Android.Webkit): a web view with no JavaScript engine. It fetches
-// file:// and http(s):// pages and reports them to its client on the UI thread; scripts are only
-// recorded. Each page load and script is written to standard output.
+// file:// and http(s):// pages, or takes them from its client's ShouldInterceptRequest, and reports
+// them to its client on the UI thread; scripts are only recorded. Each page load (with the page's
+// title) and script is written to standard output.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
@@ -38,8 +40,37 @@ namespace Android.Webkit
         public void SetSupportZoom(bool support) { }
     }
 
+    public interface IWebResourceRequest
+    {
+        Android.Net.Uri Url { get; }
+    }
+
+    public class WebResourceResponse : Java.Lang.Object
+    {
+        public WebResourceResponse(string mimeType, string encoding, Stream data) { Data = data; }
+        public Stream Data { get; }
+    }
+
+    /// <summary>The MIME types of the usual extensions of a web page's files.</summary>
+    public sealed class MimeTypeMap : Java.Lang.Object
+    {
+        static readonly Dictionary<string, string> types = new Dictionary<string, string> {
+            { "htm", "text/html" }, { "html", "text/html" }, { "js", "application/javascript" }, { "css", "text/css" },
+            { "json", "application/json" }, { "xml", "text/xml" }, { "txt", "text/plain" }, { "png", "image/png" },
+            { "jpg", "image/jpeg" }, { "jpeg", "image/jpeg" }, { "gif", "image/gif" }, { "svg", "image/svg+xml" },
+            { "mp3", "audio/mpeg" }, { "wav", "audio/x-wav" }, { "mp4", "video/mp4" } };
+
+        public static MimeTypeMap Singleton { get; } = new MimeTypeMap();
+
+        public string GetMimeTypeFromExtension(string extension)
+        {
+            return types.TryGetValue(extension, out string type) ? type : null;
+        }
+    }
+
     public class WebViewClient : Java.Lang.Object
     {
+        public virtual WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request) { return null; }
         public virtual bool ShouldOverrideUrlLoading(WebView view, string url) { return false; }
         public virtual void OnPageFinished(WebView view, string url) { }
         public virtual void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl) { }
@@ -49,7 +80,10 @@ namespace Android.Webkit
     {
         public virtual bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams) { return false; }
 
-        public abstract class FileChooserParams : Java.Lang.Object { }
+        public class FileChooserParams : Java.Lang.Object
+        {
+            public Intent CreateIntent() { return new Intent(Intent.ActionGetContent); }
+        }
     }
 
     public class WebView : ViewGroup
@@ -87,8 +121,11 @@ namespace Android.Webkit
                 string page = null, error = null;
                 try
                 {
+                    WebResourceResponse response = url == "about:blank" ? null : client.ShouldInterceptRequest(this, new ResourceRequest(url));
                     if (url == "about:blank")
                         page = "";
+                    else if (response != null)
+                        page = new StreamReader(response.Data).ReadToEnd();
                     else if (url.StartsWith("file://"))
                         page = File.ReadAllText(new Uri(url).LocalPath);
                     else
@@ -108,7 +145,8 @@ namespace Android.Webkit
                     Url = url;
                     Page = page;
                     history.Add(url);
-                    Console.WriteLine("page finished: " + url);
+                    Match title = Regex.Match(page, "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    Console.WriteLine("page finished: " + url + (title.Success ? " \"" + title.Groups[1].Value.Trim() + "\"" : ""));
                     client.OnPageFinished(this, url);
                 });
             });
@@ -153,7 +191,13 @@ namespace Android.Webkit
         /// and what it hands back goes to the page.</summary>
         public void TapFileInput()
         {
-            Looper.Run(() => chromeClient?.OnShowFileChooser(this, new FileInputCallback(this), null));
+            Looper.Run(() => chromeClient?.OnShowFileChooser(this, new FileInputCallback(this), new WebChromeClient.FileChooserParams()));
+        }
+
+        class ResourceRequest : Java.Lang.Object, IWebResourceRequest
+        {
+            public ResourceRequest(string url) { Url = Android.Net.Uri.Parse(url); }
+            public Android.Net.Uri Url { get; }
         }
 
         class FileInputCallback : Java.Lang.Object, IValueCallback

@@ -9,13 +9,18 @@ namespace BelroRex.Tests
     public class HostTests
     {
         [Fact]
-        public void HostRunsTheAppAgainstTheContentServerAndQuitEndsItWithStatusZero()
+        public void HostRunsTheShippedSiteLessonAndQuitEndsItWithStatusZero()
         {
             string hostDll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BelroRex.Tests"), Path.Combine("example", "Host")), "Host.dll");
-            using (AppHost.Site(out string url, out _))
+            string site = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "ContentServer", "site");
+            int port = AppHost.FreePort();
+            using (new ContentServer.Server(site, port))
             {
+                string url = "http://127.0.0.1:" + port, data = AppHost.NewFolder();
+                Directory.CreateDirectory(Path.Combine(data, "shared_prefs"));
+                File.WriteAllText(Path.Combine(data, "shared_prefs", "Settings.prefs"), "CNCPServer=127.0.0.1%3A" + port + "\n");
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-                foreach (string argument in new[] { hostDll, "Demo", url, AppHost.NewFolder() })
+                foreach (string argument in new[] { hostDll, "Demo", url, data })
                     start.ArgumentList.Add(argument);
                 var output = new StringBuilder();
                 using (Process host = Process.Start(start))
@@ -23,6 +28,9 @@ namespace BelroRex.Tests
                     host.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
                     host.BeginOutputReadLine();
                     AppHost.WaitFor(() => { lock (output) return output.ToString().Contains("page finished: " + url); });
+                    host.StandardInput.WriteLine("open cmd://run_lesson?id=7&course=COURSE01&lesson=L01&version=0001");
+                    AppHost.WaitFor(() => { lock (output) return output.ToString().Contains("index.htm \"Lesson one\""); });
+                    host.StandardInput.WriteLine("back");
                     host.StandardInput.WriteLine("quit");
                     Assert.True(host.WaitForExit(30000));
                     Assert.Equal(0, host.ExitCode);

@@ -13,11 +13,12 @@ namespace BelroRex.Tests
         [Fact]
         public void LessonPageTakesTheCourseListsPlace()
         {
-            using (AppHost.Site(out string url, out _))
+            using (AppHost.Site(out string url, out string site))
             {
                 var host = new AppHost(AppHost.NewFolder());
                 MainView main = host.StartLesson(url);
                 Assert.Equal("file://" + Path.Combine(host.DataFolder, "data", "0001", "COURSE01", "L01", "index.htm"), main.LessonPage.WebView.Url);
+                Assert.Equal(File.ReadAllText(Path.Combine(site, "courses", "0001", "COURSE01", "L01", "index.htm")), main.LessonPage.WebView.Page);
                 AppHost.WaitFor(() => host.Top == main.LessonPage.WebView);
                 Assert.False(host.OnUi(() => main.IsChildView(main.LmsPage.WebView)));
             }

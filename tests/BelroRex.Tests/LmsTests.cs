@@ -88,7 +88,7 @@ namespace BelroRex.Tests
         }
 
         [Fact]
-        public void LoginFromThePageIsKeptAfterARestart()
+        public void LoginFromThePageIsKeptAfterARestartAndABadCommandIsLogged()
         {
             using (AppHost.Site(out string url, out _))
             {
@@ -96,6 +96,9 @@ namespace BelroRex.Tests
                 var host = new AppHost(folder);
                 host.Start(url);
                 host.Top.FollowLink("cmd://login?user=u1&name=Ana%20Lopez&session=s-1");
+                host.Top.FollowLink("cmd://run_lesson?id=x");
+                AppHost.WaitFor(() => File.ReadAllText(Path.Combine(folder, "BelroRexTest")).Contains("Command [cmd://run_lesson] error: "));
+                Assert.False(MainView._this.RunningLesson);
                 host.OnUi(() => host.SellaFen.AppEnterBackground());
 
                 Account account = new AppHost(folder).Start(url).Account;
@@ -138,6 +141,7 @@ namespace BelroRex.Tests
                 host.SellaFen.ActivityResult(new Java.Lang.String("/tmp/nothing-asked.pdf"));
                 main.LmsPage.WebView.TapFileInput();
                 AppHost.WaitFor(() => App.mUploadMessage != null);
+                Assert.NotNull(host.Activity.StartedForResult);
                 host.OnUi(() => host.SellaFen.ActivityResult(new Java.Lang.String("/tmp/answer.pdf")));
                 host.OnUi(() => host.SellaFen.ActivityResult(new Java.Lang.String("/tmp/again.pdf")));
                 Assert.Equal(new[] { "/tmp/answer.pdf" }, main.LmsPage.WebView.UploadedFiles);
