@@ -121,10 +121,10 @@ namespace Android.Webkit
                 string page = null, error = null;
                 try
                 {
-                    WebResourceResponse response = url == "about:blank" ? null : client.ShouldInterceptRequest(this, new ResourceRequest(url));
+                    WebResourceResponse response;
                     if (url == "about:blank")
                         page = "";
-                    else if (response != null)
+                    else if ((response = client.ShouldInterceptRequest(this, new ResourceRequest(url))) != null)
                         page = new StreamReader(response.Data).ReadToEnd();
                     else if (url.StartsWith("file://"))
                         page = File.ReadAllText(new Uri(url).LocalPath);
