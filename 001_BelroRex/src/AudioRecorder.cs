@@ -140,6 +140,7 @@ namespace BelroRex
                 catch { }
                 recorder = null;
             }
+            timer.Dispose();
             GC.SuppressFinalize(this);
         }
 

@@ -54,6 +54,7 @@ namespace BelroRex
         /// </summary>
         internal static bool GetLibraryIndex(string filePath, int repeat = 0)
         {
+            WebResponse response = null;
             try
             {
                 if (String.IsNullOrEmpty(filePath) || HasParentSegment(filePath))
@@ -76,7 +77,7 @@ namespace BelroRex
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream dataStream = response.GetResponseStream();
                 MemoryStream destinationStream = new MemoryStream();
                 FIO.CopyStream(dataStream, destinationStream, false);
@@ -127,6 +128,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 // The retry passes repeat = 1, so there are at most two attempts and the error is
                 // logged only once.
                 if (repeat < 1)
@@ -144,6 +146,7 @@ namespace BelroRex
         /// </summary>
         internal static bool GetLessonList(string filePath, int repeat = 0)
         {
+            WebResponse response = null;
             try
             {
                 if (String.IsNullOrEmpty(filePath) || HasParentSegment(filePath))
@@ -162,7 +165,7 @@ namespace BelroRex
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream dataStream = response.GetResponseStream();
 
                 var keyPassword = Security.GetEncryptKey(localFile);
@@ -189,6 +192,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 if (repeat < 1)
                 {
                     return GetLessonList(filePath, 1);
@@ -206,6 +210,7 @@ namespace BelroRex
         internal static string GetRemoteCrc(string filePath, int repeat = 0)
         {
             string crc = "";
+            WebResponse response = null;
             try
             {
                 if (String.IsNullOrEmpty(filePath))
@@ -225,7 +230,7 @@ namespace BelroRex
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream dataStream = response.GetResponseStream();
                 // Files under "dexwaycloud/" serve their checksum as text; every other file serves
                 // a binary UInt32 that is turned into a decimal string.
@@ -240,6 +245,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 if (repeat < 1)
                 {
                     return GetRemoteCrc(filePath, 1);
@@ -256,6 +262,7 @@ namespace BelroRex
         internal static string GetRemoteCrcZalnotorCloudFile(string filePath, int repeat = 0)
         {
             string crc = "";
+            WebResponse response = null;
             try
             {
                 if (String.IsNullOrEmpty(filePath))
@@ -270,7 +277,7 @@ namespace BelroRex
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
                 request.Method = "HEAD";
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
 
                 crc = response.Headers["ETag"].Replace("\"", "");
 
@@ -278,6 +285,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 if (repeat < 1)
                 {
                     return GetRemoteCrcZalnotorCloudFile(filePath, 1);
@@ -298,6 +306,7 @@ namespace BelroRex
             if (String.IsNullOrEmpty(url) || String.IsNullOrEmpty(localFile) || HasParentSegment(localFile)){
                 return success;
             }
+            WebResponse response = null;
             try
             {
                 var filePath = localFile.Replace("/", Path.DirectorySeparatorChar.ToString());
@@ -310,7 +319,7 @@ namespace BelroRex
                     if (!dowloadingFile.Contains(url)){
                         dowloadingFile.Add(url);
                     }
-                    else{
+                    else if (repeat < 1){
                         success = true;
                     }
                 }
@@ -332,7 +341,7 @@ namespace BelroRex
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream dataStream = response.GetResponseStream();
                 using (FileStream fs = File.Open(file, FileMode.Create, FileAccess.Write))
                 {
@@ -351,6 +360,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 // The first failure is not logged because the retry below will log it if it also
                 // fails.
                 success = false;
@@ -365,10 +375,12 @@ namespace BelroRex
                 try{ File.Delete(file); }catch{}
             }
 
-            // The key must be released before the retry, or the retry would find its own key and
-            // wait forever.
-            lock (dowloadingFile){
-                dowloadingFile.Remove(url);
+            // The key is kept through the retry, which finds it and goes on as its owner, so a
+            // waiting caller sees the retry's file.
+            if (success || repeat > 0){
+                lock (dowloadingFile){
+                    dowloadingFile.Remove(url);
+                }
             }
 
             if (!success && repeat < 1){
@@ -389,6 +401,7 @@ namespace BelroRex
             {
                 return success;
             }
+            WebResponse response = null;
             try
             {
                 string server = App.REMOTE_COURSESPATH[App.REMOTE_ACTIVE] + filePath;
@@ -411,7 +424,7 @@ namespace BelroRex
                     {
                         dowloadingFile.Add(filePath);
                     }
-                    else
+                    else if (repeat < 1)
                     {
                         success = true;
                     }
@@ -433,7 +446,7 @@ namespace BelroRex
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.Timeout = 60000;
                 request.AllowWriteStreamBuffering = false;
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream dataStream = response.GetResponseStream();
 
                 var keyPassword = Security.GetEncryptKey(file);
@@ -463,6 +476,7 @@ namespace BelroRex
             }
             catch (Exception ex)
             {
+                if (response != null) response.Close();
                 success = false;
                 if (repeat > 0)
                 {
@@ -475,8 +489,10 @@ namespace BelroRex
                 try{ File.Delete(file); } catch { }
             }
 
-            lock (dowloadingFile){
-                dowloadingFile.Remove(filePath);
+            if (success || repeat > 0){
+                lock (dowloadingFile){
+                    dowloadingFile.Remove(filePath);
+                }
             }
 
             if(!success && repeat < 1){

@@ -239,8 +239,8 @@ namespace BelroRex {
 
 			this.CreateHtmlFilesInLocalFolder();
 
-			// The pages are built on the main thread, but Start is scheduled without waiting for
-			// them. Start reads lmsPage.
+			// The pages are built on the main thread. InvokeOnMainThread waits for them, so Start,
+			// which reads lmsPage, runs after they exist.
 			SellaFen.InvokeOnMainThread(() => {
 				this.formErrorConnection = new FormErrorConnection();
 				this.lmsPage = new LmsPage();

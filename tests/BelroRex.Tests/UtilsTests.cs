@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -62,10 +63,32 @@ namespace BelroRex.Tests
             Assert.Equal(0, Time.StrToNum("90"));
             Assert.Equal("25:01:01", Time.NumToStr(90061));
 
-            var qs = Text.ParseQueryString("?name=Ana+Lopez&session=null&server=127.0.0.1%3A80");
+            var qs = Text.ParseQueryString("?name=Ana+Lopez&session=null&server=127.0.0.1%3A80&data=YWI=");
             Assert.Equal("Ana Lopez", qs["name"]);
             Assert.Equal("", qs["session"]);
             Assert.Equal("127.0.0.1:80", qs["server"]);
+            Assert.Equal("YWI=", qs["data"]);
+
+            string longText = new string('a', 1999) + "\U0001F600b";
+            Assert.Equal(System.Uri.EscapeDataString(longText), Text.UriEscapeLongDataString(longText));
+        }
+
+        [Fact]
+        public void TextsAreInTheDeviceLanguageAndInEnglishWhenItHasNone()
+        {
+            CultureInfo device = Lang.defaultCulture;
+            try
+            {
+                Lang.defaultCulture = new CultureInfo("zh-CN");
+                Assert.Equal("退出", Lang.Text("Salir"));
+                Assert.Equal(8, Lang.GetIdxIdiom());
+                Lang.defaultCulture = new CultureInfo("ja-JP");
+                Assert.Equal("Exit", Lang.Text("Salir"));
+            }
+            finally
+            {
+                Lang.defaultCulture = device;
+            }
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace BelroRex.Utils {
 			"it",     // 5 Italiano
 			"pl",     // 6 Polski
 			"ru",     // 7 Русский
-			"zh-CHS"  // 8 简体中文
+			"zh-Hans" // 8 简体中文
 		};
 
 		//-------------------------------------
@@ -109,7 +109,7 @@ namespace BelroRex.Utils {
 			int i = -1;
 
 			for (int n = 0; n < len; n++) {
-				if (idioms[n] == defaultCulture.Name) i = n;
+				if (idioms[n] == defaultCulture.Name || idioms[n] == defaultCulture.Parent.Name) i = n;
 			}
 			if (i == -1) {
 				for (int n = 0; n < len; n++) {
@@ -137,7 +137,7 @@ namespace BelroRex.Utils {
 			int i = -1;
 
 			for (int n = 0; n < len; n++) {
-				if (idioms[n] == defaultCulture.Name) i = n;
+				if (idioms[n] == defaultCulture.Name || idioms[n] == defaultCulture.Parent.Name) i = n;
 			}
 			if (i == -1) {
 				for (int n = 0; n < len; n++) {

@@ -151,12 +151,17 @@ namespace BelroRex.Utils {
 					 StringBuilder sb = new StringBuilder();
 
 					 int n = data.Length / block;
+					 int from = 0;
 
 					 for (int i = 0; i <= n; i++) {
+					 	// A block never ends between the two halves of a surrogate pair.
+					 	int to = block * (i + 1);
+					 	if (i < n && to < data.Length && char.IsHighSurrogate(data[to - 1])) to++;
 					 	if (i < n)
-					 		sb.Append(Uri.EscapeDataString(data.Substring(block * i, block)));
+					 		sb.Append(Uri.EscapeDataString(data.Substring(from, to - from)));
 					 	else
-					 		sb.Append(Uri.EscapeDataString(data.Substring(block * i)));
+					 		sb.Append(Uri.EscapeDataString(data.Substring(from)));
+					 	from = to;
 					 }
 
 					return sb.ToString();
@@ -173,7 +178,7 @@ namespace BelroRex.Utils {
 
 
 			foreach (var item in query.Split('&')) {
-				var kvList = item.Split('=');
+				var kvList = item.Split('=', 2);
 				if (kvList.Length > 1) {
 
 					// Get k and v
