@@ -33,6 +33,7 @@ namespace BelroRex.Tests
                     host.StandardInput.WriteLine("back");
                     host.StandardInput.WriteLine("quit");
                     Assert.True(host.WaitForExit(30000));
+                    host.WaitForExit(); // also waits for the redirected output to be read to its end
                     Assert.Equal(0, host.ExitCode);
                 }
                 Assert.Contains("exit 0", output.ToString());
