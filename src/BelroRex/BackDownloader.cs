@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WIN_DB_ = BelroRex.DatabaseModels;
 using static Logging.LogEvent;
 
 namespace BelroRex
@@ -20,7 +19,7 @@ namespace BelroRex
         }
 
         //--------------------------------------------------------------------
-        internal void DownloadFile(WIN_DB_.DownloadFile dfile, string subgroup)
+        internal void DownloadFile(DatabaseModels.DownloadFile dfile, string subgroup)
         { // SubGroup = Prioridad002-Course004-Demo006-COURSECODE01K00201
             // The status defaults to 490 as an error code, and it stays that way if the download
             // fails or throws.

@@ -20,7 +20,7 @@ namespace BelroRex
         /// second caller for the same key waits on this list instead of opening its own request, so
         /// one file is never written by two threads at once.
         /// </summary>
-        private static List<string> dowloadingFile = new List<string>();
+        private static List<string> downloadingFiles = new List<string>();
 
         internal ContentDownloader()
         {
@@ -315,9 +315,9 @@ namespace BelroRex
 
                 // The membership test and the insert must run under one lock, or two threads could
                 // both claim the same URL.
-                lock (dowloadingFile){
-                    if (!dowloadingFile.Contains(url)){
-                        dowloadingFile.Add(url);
+                lock (downloadingFiles){
+                    if (!downloadingFiles.Contains(url)){
+                        downloadingFiles.Add(url);
                     }
                     else if (repeat < 1){
                         success = true;
@@ -329,8 +329,8 @@ namespace BelroRex
                     // wait, so a stalled owner blocks this thread until its request times out.
                     while (success){
                         App.Sleep(100);
-                        lock (dowloadingFile){
-                            success = dowloadingFile.Contains(url);
+                        lock (downloadingFiles){
+                            success = downloadingFiles.Contains(url);
                         }
                     }
 
@@ -378,8 +378,8 @@ namespace BelroRex
             // The key is kept through the retry, which finds it and goes on as its owner, so a
             // waiting caller sees the retry's file.
             if (success || repeat > 0){
-                lock (dowloadingFile){
-                    dowloadingFile.Remove(url);
+                lock (downloadingFiles){
+                    downloadingFiles.Remove(url);
                 }
             }
 
@@ -414,15 +414,15 @@ namespace BelroRex
                     server = App.REMOTE_RUNTIMEPATH[App.REMOTE_ACTIVE].Replace("/courses/", "/") + filePath;
                 }
 
-                string filePath2 = "data" + Path.DirectorySeparatorChar + filePath.Replace("/", Path.DirectorySeparatorChar.ToString());
-                string fileName = filePath2.Substring(filePath2.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                file = System.IO.Path.Combine(FIO.GetStorageFolder(filePath2, true), fileName);
+                string localPath = "data" + Path.DirectorySeparatorChar + filePath.Replace("/", Path.DirectorySeparatorChar.ToString());
+                string fileName = localPath.Substring(localPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                file = System.IO.Path.Combine(FIO.GetStorageFolder(localPath, true), fileName);
 
-                lock (dowloadingFile)
+                lock (downloadingFiles)
                 {
-                    if (!dowloadingFile.Contains(filePath))
+                    if (!downloadingFiles.Contains(filePath))
                     {
-                        dowloadingFile.Add(filePath);
+                        downloadingFiles.Add(filePath);
                     }
                     else if (repeat < 1)
                     {
@@ -434,8 +434,8 @@ namespace BelroRex
                 {
                     while(success){
                         App.Sleep(100);
-                        lock (dowloadingFile){
-                            success = dowloadingFile.Contains(filePath);
+                        lock (downloadingFiles){
+                            success = downloadingFiles.Contains(filePath);
                         }
                     }
 
@@ -490,8 +490,8 @@ namespace BelroRex
             }
 
             if (success || repeat > 0){
-                lock (dowloadingFile){
-                    dowloadingFile.Remove(filePath);
+                lock (downloadingFiles){
+                    downloadingFiles.Remove(filePath);
                 }
             }
 
@@ -517,25 +517,25 @@ namespace BelroRex
             {
                 string[] fileCrc = line.Split(',');
                 string fileName = fileCrc[0].Trim();
-                string fileCrc2 = "0";
+                string crc = "0";
                 if (fileCrc.Length > 1){
-                    fileCrc2 = fileCrc[1].Trim();
+                    crc = fileCrc[1].Trim();
                 }
 
-                if (!String.IsNullOrEmpty(fileName) && fileCrc2 != "-1"){
+                if (!String.IsNullOrEmpty(fileName) && crc != "-1"){
                     RuntimeFile r = FindRuntimeFileByFileName(fileName, runtimeFilesOnDevice);
                     if (r != null){
-                        if (r.Crc.Equals(fileCrc2)){
+                        if (r.Crc.Equals(crc)){
                             if (!FIO.FileExists(strFolder + fileName.Replace("/", Path.DirectorySeparatorChar.ToString()))){
-                                toReturn.Add(fileName+","+fileCrc2);
+                                toReturn.Add(fileName+","+crc);
                             }
                         }
                         else{
-                            toReturn.Add(fileName + "," + fileCrc2);
+                            toReturn.Add(fileName + "," + crc);
                         }
                     }
                     else{
-                        toReturn.Add(fileName + "," + fileCrc2);
+                        toReturn.Add(fileName + "," + crc);
                     }
                 }
             }

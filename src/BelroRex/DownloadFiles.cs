@@ -1,26 +1,26 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using WIN_DB_ = BelroRex.DatabaseModels;
+using BelroRex.DatabaseModels;
 
 namespace BelroRex
 {
     class DownloadFiles
     {
-        List<WIN_DB_.DownloadFile> downloadingFiles;
+        List<DownloadFile> downloadingFiles;
         internal DownloadFiles()
         {
-            downloadingFiles = new List<WIN_DB_.DownloadFile>();
+            downloadingFiles = new List<DownloadFile>();
         }
-        internal List<WIN_DB_.DownloadFile> DownloadingFiles
+        internal List<DownloadFile> DownloadingFiles
         {
             get { return downloadingFiles; }
             set { downloadingFiles = value; }
         }
         //--------------------------------------------------------------------
-        internal WIN_DB_.DownloadFile Add(string file, string version)
+        internal DownloadFile Add(string file, string version)
         {
             // New entries start with status 0, meaning not yet processed.
-            WIN_DB_.DownloadFile downloadFile = new WIN_DB_.DownloadFile(file, version, 0);
+            DownloadFile downloadFile = new DownloadFile(file, version, 0);
             lock (downloadingFiles)
             {
                 downloadingFiles.Add(downloadFile);
@@ -28,14 +28,14 @@ namespace BelroRex
             return downloadFile;
         }
         //--------------------------------------------------------------------
-        internal WIN_DB_.DownloadFile GetFirstDownloadedFile(bool firstProcessed=false)
+        internal DownloadFile GetFirstDownloadedFile(bool firstProcessed=false)
         {
-            WIN_DB_.DownloadFile downloadFile = null;
+            DownloadFile downloadFile = null;
             lock (downloadingFiles)
             {
                 for (int k = 0; k < downloadingFiles.Count; k++)
                 {
-                    WIN_DB_.DownloadFile it = downloadingFiles[k];
+                    DownloadFile it = downloadingFiles[k];
                     // By default only successful files (200) are taken. With firstProcessed, any
                     // processed file counts, including errors; canceled files (-1) never count.
                     // The match is removed from the list.
@@ -56,7 +56,7 @@ namespace BelroRex
             {
                 lock (downloadingFiles)
                 {
-                    foreach (WIN_DB_.DownloadFile downloadFile in downloadingFiles)
+                    foreach (DownloadFile downloadFile in downloadingFiles)
                     {
                         // Only positive non-200 statuses count as errors, so pending (0) and
                         // canceled (-1) files are ignored.
@@ -74,13 +74,13 @@ namespace BelroRex
             {
                 // Works on a snapshot so the lock is not held during downloads. Files added later
                 // are not processed by this run.
-                List<WIN_DB_.DownloadFile> newDownloadFiles = new List<WIN_DB_.DownloadFile>();
+                List<DownloadFile> newDownloadFiles = new List<DownloadFile>();
                 lock (downloadingFiles)
                 {
-                    foreach (WIN_DB_.DownloadFile it in downloadingFiles)
+                    foreach (DownloadFile it in downloadingFiles)
                         newDownloadFiles.Add(it);
                 }
-                foreach (WIN_DB_.DownloadFile dfile in newDownloadFiles)
+                foreach (DownloadFile dfile in newDownloadFiles)
                 {
                     // On cancel the run stops, and the remaining files keep their current status.
                     if (App.IsCanceling)

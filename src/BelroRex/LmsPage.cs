@@ -207,7 +207,7 @@ namespace BelroRex
                     downloads = new Downloads(0, course, lesson, new List<DownloadFile>());
                     mdb.AddItem(downloads);
                 }
-                // The package entry's version reads back in RestorePendigBackDownloads as the same
+                // The package entry's version reads back in RestorePendingBackDownloads as the same
                 // version arguments.
                 DownloadFile packageFile = new DownloadFile(package, string.IsNullOrEmpty(version) ? version_n.ToString() : version_n + "-" + version, 490);
                 List<DownloadFile> files = new List<DownloadFile> { packageFile };

@@ -86,7 +86,7 @@ namespace BelroRex {
 			return result;
 		}
 
-		public bool CheckMicrophonePermision() {
+		public bool CheckMicrophonePermission() {
 			bool result = true;
 			try {
 				// Runtime permissions exist only from API 23 on. Earlier versions grant the
@@ -274,7 +274,7 @@ namespace BelroRex {
 					// falls back to the runtime path and the method returns false.
 					if (txt == "CNCP OK") {
 						App.REMOTE_COURSESPATH[0] = url + "/courses/";
-						if (NetworkInfo.GetNetWorkStatus() != NetworkInfo.NetworkStatus.None) {
+						if (NetworkInfo.GetNetworkStatus() != NetworkInfo.NetworkStatus.None) {
 							App.REMOTE_RUNTIMEPATH[0] = App.REMOTE_COURSESPATH[0];
 							result = true;
 						}
@@ -430,7 +430,7 @@ namespace BelroRex {
 			try {
 				// When a proxy is configured but there is no network, an empty WebProxy replaces
 				// it. This means later requests do not go through the unreachable proxy.
-				if (!string.IsNullOrEmpty(App.proxy_server) && NetworkInfo.GetNetWorkStatus() == NetworkInfo.NetworkStatus.None) {
+				if (!string.IsNullOrEmpty(App.proxy_server) && NetworkInfo.GetNetworkStatus() == NetworkInfo.NetworkStatus.None) {
 					WebRequest.DefaultWebProxy = new WebProxy();
 				}
 			}
@@ -482,13 +482,13 @@ namespace BelroRex {
 				ret = -1;
 				// Downloads are resumed only when online and the user says Yes. Otherwise,
 				// including when the count fails with -1, pending files are marked -1.
-				if ((NetworkInfo.GetNetWorkStatus() != NetworkInfo.NetworkStatus.None) && MsgBox.Show("ResumeDownloadsKey", "", MsgBox.MsgBoxButton.YesNo) == MsgBox.MsgBoxResult.Yes) {
-					this.RestorePendigBackDownloads(true);
+				if ((NetworkInfo.GetNetworkStatus() != NetworkInfo.NetworkStatus.None) && MsgBox.Show("ResumeDownloadsKey", "", MsgBox.MsgBoxButton.YesNo) == MsgBox.MsgBoxResult.Yes) {
+					this.RestorePendingBackDownloads(true);
 					ret = 0;
 				}
 			}
 			if (ret < 0) {
-				this.RestorePendigBackDownloads(false);
+				this.RestorePendingBackDownloads(false);
 			}
 		}
 		int GetPendingBackDownloads() {
@@ -509,7 +509,7 @@ namespace BelroRex {
 			}
 			return result;
 		}
-		void RestorePendigBackDownloads(bool resume) {
+		void RestorePendingBackDownloads(bool resume) {
 			Task.Run(() => {
 				bool modified = false;
 				try {

@@ -13,7 +13,7 @@ namespace BelroRex
         /// <summary>
         /// None when the device has no network interface up but loopback.
         /// </summary>
-        internal static NetworkStatus GetNetWorkStatus()
+        internal static NetworkStatus GetNetworkStatus()
         {
             return NetworkInterface.GetIsNetworkAvailable() ? NetworkStatus.Connected : NetworkStatus.None;
         }
