@@ -90,7 +90,7 @@ namespace BelroRex
                     int maxScript = 29491;
                     if (MaxValue > maxScript)
                         MaxValue = maxScript;
-                    float FactorEscala = (float)maxScript / (float)MaxValue;
+                    float FactorEscala = (float)maxScript / MaxValue;
                     int count = (i_fin_m - i_ini_m) / 4;
                     byte[] dataBuffer = new byte[count];
                     i_ini = i_ini_m;
@@ -122,7 +122,7 @@ namespace BelroRex
             catch { }
             // The timer is created stopped, with due time and period both -1, and is armed only by
             // StartRecording.
-            timer = new Timer(TimerOnTick, null, -1, -1);
+            timer = new Timer(TimerOnTick, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         //----------------------------------------------------------------
@@ -217,7 +217,7 @@ namespace BelroRex
                     elapsedTime = 0;
                     // The timer is halted and the flag cleared before StopRec, so no tick reads
                     // after stopping.
-                    timer.Change(-1, -1);
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
                     recording = false;
                     recorder.StopRec();
                     recorder.AudioGrabado.Flush();

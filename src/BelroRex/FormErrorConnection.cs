@@ -39,7 +39,7 @@ namespace BelroRex
             webView.SetBackgroundColor(Color.Transparent);
             // Below API 18 the view is rendered in software, matching the transparent background
             // set above.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 18)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.JellyBeanMr2)
             {
                 webView.SetLayerType(Android.Views.LayerType.Software, null); 
             }
@@ -51,9 +51,9 @@ namespace BelroRex
             webView.Settings.SetSupportZoom(true);
             webView.Settings.BuiltInZoomControls = true;
             webView.Settings.DisplayZoomControls = false;
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 16) {
+			if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean) {
                 webView.Settings.AllowUniversalAccessFromFileURLs = true;
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 17) {
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBeanMr1) {
 			        webView.Settings.MediaPlaybackRequiresUserGesture = false;
 			    }
             }
@@ -77,7 +77,7 @@ namespace BelroRex
             wvc.Command = this.UrlCommand;
 			webView.SetWebViewClient(wvc);
 
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19) {
+			if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat) {
 				webView.LayoutChange += (sender, e) =>
                 {
 					this.AdjustViewport();
@@ -93,7 +93,7 @@ namespace BelroRex
 			// older versions run the script through a javascript: URL.
 			SellaFen.InvokeOnMainThread(()=>{
 				try{
-					if ((int)Android.OS.Build.VERSION.SdkInt >= 19) {
+					if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat) {
 						webView.EvaluateJavascript(script, null);
 					} else {
 						webView.LoadUrl("javascript: " + script);

@@ -92,7 +92,7 @@ namespace BelroRex {
 				// Runtime permissions exist only from API 23 on. Earlier versions grant the
 				// permission at install, so the method returns true there. It returns false while
 				// the request is pending, and the caller has to check again later.
-				if ((int)Build.VERSION.SdkInt >= 23 && SellaFen.AppMain.CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted) {
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.M && SellaFen.AppMain.CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted) {
 					result = false;
 					SellaFen.AppMain.RequestPermissions(new string[] { Android.Manifest.Permission.RecordAudio }, 2);
 				}
@@ -134,11 +134,11 @@ namespace BelroRex {
 				// swallows the error.
 				SellaFen.InvokeOnMainThread(() => {
 					try {
-						WebView showView = (WebView)this.lmsPage.WebView;
-						WebView hideView = (WebView)this.lessonPage.WebView;
+						WebView showView = this.lmsPage.WebView;
+						WebView hideView = this.lessonPage.WebView;
 						if (value) {
-							showView = (WebView)this.lessonPage.WebView;
-							hideView = (WebView)this.lmsPage.WebView;
+							showView = this.lessonPage.WebView;
+							hideView = this.lmsPage.WebView;
 						}
 						ViewGroup.LayoutParams layoutParams = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 						// The new view is added before the old one is removed so the container is

@@ -108,9 +108,8 @@ namespace BelroRex
                 return;
             try
             {
-                if (objResult is Java.Lang.Object)
+                if (objResult is Java.Lang.Object result)
                 {
-                    Java.Lang.Object result = (Java.Lang.Object)objResult;
                     App.mUploadMessage.OnReceiveValue(result);
                 }
             }
@@ -125,9 +124,8 @@ namespace BelroRex
         {
             try
             {
-                if (mainView != null && objGranted is bool)
+                if (mainView != null && objGranted is bool granted)
                 {
-                    bool granted = (bool)objGranted;
                     if (mainView.LessonPage != null)
                     {
                         if (granted)

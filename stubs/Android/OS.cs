@@ -9,7 +9,11 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        JellyBean = 16,
+        JellyBeanMr1 = 17,
         JellyBeanMr2 = 18,
+        Kitkat = 19,
+        M = 23,
         UpsideDownCake = 34
     }
 

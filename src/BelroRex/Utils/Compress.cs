@@ -18,7 +18,7 @@ namespace BelroRex.Utils
             {
 #pragma warning disable CA2022 // Evitar la lectura inexacta con Stream.Read
                 byte[] head = new byte[12];
-                int bytesRead = (int)fstream.Read(head, 0, head.Length);
+                int bytesRead = fstream.Read(head, 0, head.Length);
                 // Rewound so that callers read from the start. This needs a seekable stream, and
                 // otherwise the catch returns false.
                 fstream.Position = 0;
@@ -57,7 +57,7 @@ namespace BelroRex.Utils
             if (Compress.IsCompressed(strm))
             {
                 strm.Position = 12;
-                Stream cstream = (Stream)new DeflateStream(strm, CompressionMode.Decompress);
+                Stream cstream = new DeflateStream(strm, CompressionMode.Decompress);
                 FIO.CopyStream(cstream, outStream);
                 // Disposing the DeflateStream also disposes strm, while the other branch leaves it
                 // open.
