@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.OS;
 using System.IO;
 using BelroRex.Utils;
-using Org.Json;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;

@@ -14,7 +14,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Webkit;
-using Android.Graphics.Drawables;
 using System.Net;
 using System.Text;
 using Android.Runtime;

@@ -1,4 +1,4 @@
-// Stand-in for the Android API (Xamarin.Android's Java.* and Org.Json bindings): only what
+// Stand-in for the Android API (Xamarin.Android's Java.* bindings): only what
 // BelroRex and its host call.
 using System;
 
@@ -40,16 +40,4 @@ namespace Java.IO
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
         public string AbsolutePath { get; }
     }
-}
-
-namespace Java.Nio.Charset
-{
-    /// <summary>Imported by the code, not called.</summary>
-    public abstract class Charset : Java.Lang.Object { }
-}
-
-namespace Org.Json
-{
-    /// <summary>Imported by the code, not called.</summary>
-    public class JSONObject : Java.Lang.Object { }
 }

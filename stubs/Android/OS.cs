@@ -114,18 +114,6 @@ namespace Android.Graphics
     public class Paint : Java.Lang.Object { }
 }
 
-namespace Android.Graphics.Drawables
-{
-    /// <summary>Imported by the code, not called.</summary>
-    public abstract class Drawable : Java.Lang.Object { }
-}
-
-namespace Android.Content.Res
-{
-    /// <summary>Imported by the code, not called.</summary>
-    public class Resources : Java.Lang.Object { }
-}
-
 namespace Android.Net
 {
     public sealed class Uri : Java.Lang.Object

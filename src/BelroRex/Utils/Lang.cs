@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Globalization;
-using Android.Content.Res;
 
 namespace BelroRex.Utils {
 	internal static class Lang {

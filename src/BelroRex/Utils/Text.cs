@@ -1,5 +1,3 @@
-using Java.IO;
-using Java.Nio.Charset;
 using System;
 using System.Collections.Generic;
 using System.Linq;
